@@ -162,11 +162,11 @@ namespace AdapterCheck.SerialComPort
                 if (ComPrt.IsOpen) ComPrt.Close();
 
                 ComPrt.BaudRate = int.Parse(m_BaudRate);
-                // Enum.Parse is case-sensitive here, so "none" and "one" throw unless they match
-                // member names exactly. The catch turns that into a false return.
-                ComPrt.Parity = (Parity)Enum.Parse(typeof(Parity), m_Parity);
+                // Enum.Parse ignores case here, so the defaults "none" and "one" match None and
+                // One. The catch turns a bad setting into a false return.
+                ComPrt.Parity = (Parity)Enum.Parse(typeof(Parity), m_Parity, true);
                 
-                ComPrt.StopBits = (StopBits)Enum.Parse(typeof(StopBits), m_StopBits);
+                ComPrt.StopBits = (StopBits)Enum.Parse(typeof(StopBits), m_StopBits, true);
                 ComPrt.DataBits = int.Parse(m_DataBits);
                 
                 ComPrt.PortName = m_PortName;

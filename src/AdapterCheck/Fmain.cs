@@ -39,12 +39,11 @@ namespace AdapterCheck
 		private void bt_CheckAdapter_Click(object sender, EventArgs e)
 		{
 			ComPortScanner scanner = new ComPortScanner();
-			// Holds one slot, so GetLatestSerialPortFromRegistry can store only one entry. A
-			// second matching registry key would throw IndexOutOfRangeException.
+			// Holds one slot; GetLatestSerialPortFromRegistry grows it for each further entry.
 			string[] array = new string[1];
-			// CurrentCulture.ToString() gives a name such as "de-DE", so a test against "de"
-			// matches only the neutral culture.
-			string language = Application.CurrentCulture.ToString();
+			// The culture's two-letter language name, so "de" matches every German culture such as
+			// "de-DE".
+			string language = Application.CurrentCulture.TwoLetterISOLanguageName;
 			AdapterInfo[] ports = scanner.GetSortedPorts();
 			// Each port line shows only Status. The German and English legends are the same text.
 			if (ports.Length > 1)
@@ -170,11 +169,12 @@ namespace AdapterCheck
 						text = registryKey3.GetValue("VID_0403&PID_6001", "").ToString();
 						text3 = registryKey3.GetValue("VID_0451&PID_E000", "").ToString();
 						// This also matches when the VID_0451&PID_E000 value is absent, so most
-						// VID_ keys are recorded. Each one uses another ErrTab slot.
+						// VID_ keys are recorded. ErrTab grows by a slot for each one.
 						if (text3 == "" || (text != "" && text3 == "v26"))
 						{
 							if (text4 != "")
 							{
+								Array.Resize(ref ErrTab, index + 1);
 								ErrTab[index++] = StringTable.es(12835) + text4 + StringTable.es(12768);
 							}
 							if (text4 == "VID_0451&PID_E000")

@@ -39,7 +39,7 @@ public class SerialPort
     [DllImport("libc", SetLastError = true)]
     private static extern int tcflush(int fd, int queue);
 
-    private int fd = -1;
+    private volatile int fd = -1;
 
     private Thread watcher;
 

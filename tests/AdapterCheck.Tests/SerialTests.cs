@@ -71,6 +71,44 @@ namespace AdapterCheck.Tests
         }
 
         [Fact]
+        public void ReplyWithShortBodyOrSplitAfterBodyStxIsKept()
+        {
+            using (StandInAdapters adapters = new StandInAdapters())
+            {
+                // A FIFO lets the test hand the parser each read itself; DiscardInBuffer fails on
+                // it after each frame, once the parser has set Com_State.
+                string port = Path.Combine(adapters.Dir, "ttyS0");
+                System.Diagnostics.Process.Start("mkfifo", "\"" + port + "\"").WaitForExit();
+                RS232HdwCore link = new RS232HdwCore();
+                link.PortName = port;
+                Assert.True(link.OpenComPort());
+                using (FileStream wire = new FileStream(port, FileMode.Open, FileAccess.Write))
+                {
+                    // No body, a one-byte body, then a body STX that ends one read while its 0x00
+                    // comes in the next; the byte past the fill level is still the last checksum.
+                    foreach (string[] reply in new[] { new[] { "02 03 f8" }, new[] { "02 04 11 de" }, new[] { "02 05 02", "00 33 a4" } })
+                    {
+                        link.Com_State = 0;
+                        foreach (string chunk in reply)
+                        {
+                            byte[] bytes = chunk.Split(' ').Select(b => System.Convert.ToByte(b, 16)).ToArray();
+                            wire.Write(bytes, 0, bytes.Length);
+                            wire.Flush();
+                            Thread.Sleep(50);
+                        }
+                        for (int wait = 0; link.Com_State == 0 && wait < 500; wait++)
+                        {
+                            Thread.Sleep(2);
+                        }
+                        Assert.Equal(1, link.Com_State);
+                    }
+                }
+                link.ComPrt.Close();
+                Assert.Equal(new byte[] { 0x02, 0x05, 0x02, 0x33 }, new ComDataSet().RxData.Take(4).ToArray());
+            }
+        }
+
+        [Fact]
         public void ScannerReportsEveryPortInNameOrder()
         {
             using (StandInAdapters adapters = new StandInAdapters())

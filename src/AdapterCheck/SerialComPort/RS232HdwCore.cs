@@ -270,8 +270,9 @@ namespace AdapterCheck.SerialComPort
                     if (RxData[i] == STX)
                     {
                         // STX followed by a nonzero byte is a new frame start and restarts the
-                        // state machine. STX followed by 0x00 is an escaped data byte.
-                        if (i + 1 < RxData.Length && RxData[i + 1] != 0X00)
+                        // state machine. STX followed by 0x00 is an escaped data byte. Only a
+                        // following byte that has arrived counts, not one past the fill level.
+                        if (i + 1 < RxCntPt && RxData[i + 1] != 0X00)
                         {
                             StpRxChar = 0;
                         }
@@ -300,7 +301,12 @@ namespace AdapterCheck.SerialComPort
                                     CmplRxD[CmplRxDByt_Num++] = RxData[i];
                                     CmplPckt_len = RxData[i];
                                     Curr_RxD = RxData[i];
-                                    StpRxChar = (byte)DnglRxD_Step.stp_stb;
+                                    // A frame without a body goes straight on to its checksum.
+                                    if (CmplRxDByt_Num >= CmplPckt_len - 1 && RxData[i] != STX)
+                                    {
+                                        StpRxChar = (byte)DnglRxD_Step.stp_CrC;
+                                    }
+                                    else StpRxChar = (byte)DnglRxD_Step.stp_stb;
                                 }
                                 else
                                 {
@@ -320,9 +326,9 @@ namespace AdapterCheck.SerialComPort
                                 Trg_Pt = 0;
                             }
                             break;
-                        // The state entered right after the length byte. An STX seen as the length
-                        // byte goes here to check its 0x00 escape; otherwise the byte is stored as
-                        // the first body byte.
+                        // The state entered right after the length byte when the frame has a body.
+                        // An STX seen as the length byte goes here to check its 0x00 escape;
+                        // otherwise the byte is stored as the first body byte, which may be the last.
                         case (byte)DnglRxD_Step.stp_stb:
                             if (Curr_RxD == STX)
                             {
@@ -349,7 +355,11 @@ namespace AdapterCheck.SerialComPort
                                 Prev_RxD = RxData[i];
                                 Curr_RxD = RxData[i];
 
-                                StpRxChar = (byte)DnglRxD_Step.stp_Data;
+                                if (CmplRxDByt_Num >= CmplPckt_len - 1 && RxData[i] != STX)
+                                {
+                                    StpRxChar = (byte)DnglRxD_Step.stp_CrC;
+                                }
+                                else StpRxChar = (byte)DnglRxD_Step.stp_Data;
                             }
                             break;
                         case (byte)DnglRxD_Step.stp_Data:

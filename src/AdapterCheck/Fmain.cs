@@ -77,11 +77,11 @@ namespace AdapterCheck
 			{
 				if (language == "de")
 				{
-					lb_main.Text += StringTable.es(13147);
+					lb_main.Text = StringTable.es(13147);
 				}
 				else
 				{
-					lb_main.Text += StringTable.es(13203);
+					lb_main.Text = StringTable.es(13203);
 				}
 				return;
 			}
@@ -205,18 +205,22 @@ namespace AdapterCheck
 								{
 									flag = true;
 								}
+								((IDisposable)registryKey4).Dispose();
 							}
 						}
+						((IDisposable)registryKey3).Dispose();
 					}
 				}
 			}
 			finally
 			{
-				// Only registryKey2 is disposed. The base key and the per-device keys are not.
+				// The per-device keys are disposed after their checks, the USB key and the base key
+				// here.
 				if (registryKey2 != null)
 				{
 					((IDisposable)registryKey2).Dispose();
 				}
+				((IDisposable)registryKey).Dispose();
 			}
 			return flag;
 		}

@@ -41,8 +41,13 @@ namespace AdapterCheck.Tests
         public void NoPortShowsTheNoPortText()
         {
             using (new StandInAdapters())
+            using (Fmain form = new Fmain())
             {
-                Assert.Equal("[13203]", CheckAdapter());
+                form.Show();
+                // A second click shows the text once, in place of what the first one showed.
+                ((Button)form.Controls["bt_CheckAdapter"]).PerformClick();
+                ((Button)form.Controls["bt_CheckAdapter"]).PerformClick();
+                Assert.Equal("[13203]", form.Controls["lb_main"].Text);
             }
         }
 

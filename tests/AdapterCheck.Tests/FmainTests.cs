@@ -11,14 +11,17 @@ namespace AdapterCheck.Tests
         private const string Line = "[12768]";
 
         /// <summary>
-        /// Shows Fmain, clicks Check Adapter and returns the label's text.
+        /// Shows Fmain, clicks Check Adapter the given number of times and returns the label's text.
         /// </summary>
-        private static string CheckAdapter()
+        private static string CheckAdapter(int clicks = 1)
         {
             using (Fmain form = new Fmain())
             {
                 form.Show();
-                ((Button)form.Controls["bt_CheckAdapter"]).PerformClick();
+                for (int click = 0; click < clicks; click++)
+                {
+                    ((Button)form.Controls["bt_CheckAdapter"]).PerformClick();
+                }
                 return form.Controls["lb_main"].Text;
             }
         }
@@ -41,13 +44,9 @@ namespace AdapterCheck.Tests
         public void NoPortShowsTheNoPortText()
         {
             using (new StandInAdapters())
-            using (Fmain form = new Fmain())
             {
-                form.Show();
                 // A second click shows the text once, in place of what the first one showed.
-                ((Button)form.Controls["bt_CheckAdapter"]).PerformClick();
-                ((Button)form.Controls["bt_CheckAdapter"]).PerformClick();
-                Assert.Equal("[13203]", form.Controls["lb_main"].Text);
+                Assert.Equal("[13203]", CheckAdapter(2));
             }
         }
 

@@ -23,12 +23,21 @@ namespace AdapterCheck.Tests
             CDts.TxD_len = 6;
             CDts.TxD_STB = STB;
             Assert.Equal(1, new ComProtocol().TxCCDnglPrtcl(CDts));
+            byte state = AwaitReply(link);
+            link.CloseComport();
+            return state;
+        }
+
+        /// <summary>
+        /// Waits up to two seconds for the parser to set Com_State, and returns it.
+        /// </summary>
+        private static byte AwaitReply(RS232HdwCore link)
+        {
             Stopwatch watch = Stopwatch.StartNew();
             while (link.Com_State == 0 && watch.ElapsedMilliseconds < 2000)
             {
                 Thread.Sleep(1);
             }
-            link.CloseComport();
             return link.Com_State;
         }
 
@@ -96,11 +105,7 @@ namespace AdapterCheck.Tests
                             wire.Flush();
                             Thread.Sleep(50);
                         }
-                        for (int wait = 0; link.Com_State == 0 && wait < 500; wait++)
-                        {
-                            Thread.Sleep(2);
-                        }
-                        Assert.Equal(1, link.Com_State);
+                        Assert.Equal(1, AwaitReply(link));
                     }
                 }
                 link.ComPrt.Close();

@@ -40,7 +40,7 @@ namespace AdapterCheck
 		{
 			ComPortScanner scanner = new ComPortScanner();
 			// Holds one slot; GetLatestSerialPortFromRegistry grows it for each further entry.
-			string[] array = new string[1];
+			string[] flaggedKeys = new string[1];
 			// The culture's two-letter language name, so "de" matches every German culture such as
 			// "de-DE".
 			string language = Application.CurrentCulture.TwoLetterISOLanguageName;
@@ -118,9 +118,9 @@ namespace AdapterCheck
 				return;
 			}
 			lb_main.Text += StringTable.es(12768);
-			// The boolean result is not used. Only the entries written into the array are shown.
-			GetLatestSerialPortFromRegistry(ref array);
-			foreach (string entry in array)
+			// The boolean result is not used. Only the entries written into flaggedKeys are shown.
+			GetLatestSerialPortFromRegistry(ref flaggedKeys);
+			foreach (string entry in flaggedKeys)
 			{
 				if (entry != null)
 				{
@@ -143,72 +143,72 @@ namespace AdapterCheck
 		/// </summary>
 		private static bool GetLatestSerialPortFromRegistry(ref string[] ErrTab)
 		{
-			string text = "";
-			string text2 = "";
-			string text3 = "";
+			string vid0403Value = "";
+			string friendlyName = "";
+			string vid0451Value = "";
 			int index = 0;
-			bool flag = false;
+			bool flagged = false;
 			// RegistryView.Default follows the process bitness, so a 32-bit process on 64-bit
 			// Windows may see the redirected view.
-			RegistryKey registryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
+			RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
 			// If the key is missing, OpenSubKey returns null and GetSubKeyNames inside the try
 			// throws NullReferenceException.
-			RegistryKey registryKey2 = registryKey.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum\\USB\\");
+			RegistryKey usbKey = baseKey.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum\\USB\\");
 			try
 			{
-				string[] subKeyNames = registryKey2.GetSubKeyNames();
-				for (int i = 0; i < subKeyNames.Length; i++)
+				string[] deviceNames = usbKey.GetSubKeyNames();
+				for (int i = 0; i < deviceNames.Length; i++)
 				{
-					string text4 = subKeyNames[i];
-					if (text4.StartsWith("VID_"))
+					string deviceName = deviceNames[i];
+					if (deviceName.StartsWith("VID_"))
 					{
-						RegistryKey registryKey3 = registryKey2.OpenSubKey(text4);
+						RegistryKey deviceKey = usbKey.OpenSubKey(deviceName);
 						// The cast throws InvalidCastException if FriendlyName is stored as a
 						// non-string value.
-						text2 = (string)registryKey3.GetValue("FriendlyName", "");
-						text = registryKey3.GetValue("VID_0403&PID_6001", "").ToString();
-						text3 = registryKey3.GetValue("VID_0451&PID_E000", "").ToString();
+						friendlyName = (string)deviceKey.GetValue("FriendlyName", "");
+						vid0403Value = deviceKey.GetValue("VID_0403&PID_6001", "").ToString();
+						vid0451Value = deviceKey.GetValue("VID_0451&PID_E000", "").ToString();
 						// This also matches when the VID_0451&PID_E000 value is absent, so most
 						// VID_ keys are recorded. ErrTab grows by a slot for each one.
-						if (text3 == "" || (text != "" && text3 == "v26"))
+						if (vid0451Value == "" || (vid0403Value != "" && vid0451Value == "v26"))
 						{
-							if (text4 != "")
+							if (deviceName != "")
 							{
 								Array.Resize(ref ErrTab, index + 1);
-								ErrTab[index++] = StringTable.es(12835) + text4 + StringTable.es(12768);
+								ErrTab[index++] = StringTable.es(12835) + deviceName + StringTable.es(12768);
 							}
-							if (text4 == "VID_0451&PID_E000")
+							if (deviceName == "VID_0451&PID_E000")
 							{
-								flag = true;
+								flagged = true;
 							}
 						}
 						// When the key has no FriendlyName, the check repeats one level down in
 						// each instance subkey.
-						if (text2 == "")
+						if (friendlyName == "")
 						{
-							string[] array = registryKey3.GetSubKeyNames();
-							for (int j = 0; j < array.Length; j++)
+							string[] instanceNames = deviceKey.GetSubKeyNames();
+							for (int j = 0; j < instanceNames.Length; j++)
 							{
-								string text5 = array[j];
-								RegistryKey registryKey4 = registryKey3.OpenSubKey(text5);
-								text2 = (string)registryKey4.GetValue("FriendlyName", "");
-								if (text2 != "")
+								string instanceName = instanceNames[j];
+								RegistryKey instanceKey = deviceKey.OpenSubKey(instanceName);
+								friendlyName = (string)instanceKey.GetValue("FriendlyName", "");
+								if (friendlyName != "")
 								{
-									text = registryKey4.GetValue("VID_0403&PID_6001", "").ToString();
+									vid0403Value = instanceKey.GetValue("VID_0403&PID_6001", "").ToString();
 								}
-								text3 = registryKey4.GetValue("VID_0451&PID_E000", "").ToString();
-								if (text3 == "")
+								vid0451Value = instanceKey.GetValue("VID_0451&PID_E000", "").ToString();
+								if (vid0451Value == "")
 								{
-									Console.WriteLine(text4 + " ---> " + text2);
+									Console.WriteLine(deviceName + " ---> " + friendlyName);
 								}
-								else if (text3 == "v26" && text4 == "VID_0451&PID_E000")
+								else if (vid0451Value == "v26" && deviceName == "VID_0451&PID_E000")
 								{
-									flag = true;
+									flagged = true;
 								}
-								((IDisposable)registryKey4).Dispose();
+								((IDisposable)instanceKey).Dispose();
 							}
 						}
-						((IDisposable)registryKey3).Dispose();
+						((IDisposable)deviceKey).Dispose();
 					}
 				}
 			}
@@ -216,13 +216,13 @@ namespace AdapterCheck
 			{
 				// The per-device keys are disposed after their checks, the USB key and the base key
 				// here.
-				if (registryKey2 != null)
+				if (usbKey != null)
 				{
-					((IDisposable)registryKey2).Dispose();
+					((IDisposable)usbKey).Dispose();
 				}
-				((IDisposable)registryKey).Dispose();
+				((IDisposable)baseKey).Dispose();
 			}
-			return flag;
+			return flagged;
 		}
 
 		private void InitializeComponent()

@@ -58,8 +58,8 @@ namespace AdapterCheck
 				}
 				for (int i = 0; i < ports.Length; i++)
 				{
-					lb_main.Text = lb_main.Text + "\r\n";
-					lb_main.Text = lb_main.Text + ports[i].Status;
+					lb_main.Text += "\r\n";
+					lb_main.Text += ports[i].Status;
 					lb_main.Text += StringTable.es(12768);
 					lb_main.Text += StringTable.es(12770);
 				}
@@ -87,7 +87,7 @@ namespace AdapterCheck
 			}
 			AdapterInfo port = ports[0];
 			lb_main.Text = "\r\n";
-			lb_main.Text = lb_main.Text + port.Status;
+			lb_main.Text += port.Status;
 			lb_main.Text += StringTable.es(12768);
 			lb_main.Text += StringTable.es(12404);
 			lb_main.Text += port.SerialNumber;
@@ -95,10 +95,9 @@ namespace AdapterCheck
 			lb_main.Text += StringTable.es(12410);
 			lb_main.Text += port.Description;
 			lb_main.Text += StringTable.es(12768);
-			string serialNumber = port.SerialNumber;
 			// Stops here unless the serial number equals a fixed string, so the version and
 			// registry steps run only for that adapter.
-			if (serialNumber != StringTable.es(12429))
+			if (port.SerialNumber != StringTable.es(12429))
 			{
 				return;
 			}
@@ -205,10 +204,10 @@ namespace AdapterCheck
 								{
 									flagged = true;
 								}
-								((IDisposable)instanceKey).Dispose();
+								instanceKey.Dispose();
 							}
 						}
-						((IDisposable)deviceKey).Dispose();
+						deviceKey.Dispose();
 					}
 				}
 			}
@@ -218,9 +217,9 @@ namespace AdapterCheck
 				// here.
 				if (usbKey != null)
 				{
-					((IDisposable)usbKey).Dispose();
+					usbKey.Dispose();
 				}
-				((IDisposable)baseKey).Dispose();
+				baseKey.Dispose();
 			}
 			return flagged;
 		}

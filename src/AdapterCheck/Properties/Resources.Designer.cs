@@ -19,13 +19,11 @@ namespace AdapterCheck.Properties
 		{
 			get
 			{
-				bool flag = Properties.Resources.resourceMan == null;
-				if (flag)
+				if (resourceMan == null)
 				{
-					ResourceManager resourceMan = new ResourceManager("AdapterCheck.Properties.Resources", typeof(Resources).Assembly);
-					Properties.Resources.resourceMan = resourceMan;
+					resourceMan = new ResourceManager("AdapterCheck.Properties.Resources", typeof(Resources).Assembly);
 				}
-				return Properties.Resources.resourceMan;
+				return resourceMan;
 			}
 		}
 
@@ -34,11 +32,11 @@ namespace AdapterCheck.Properties
 		{
 			get
 			{
-				return Properties.Resources.resourceCulture;
+				return resourceCulture;
 			}
 			set
 			{
-				Properties.Resources.resourceCulture = value;
+				resourceCulture = value;
 			}
 		}
 

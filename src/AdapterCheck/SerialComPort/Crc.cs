@@ -9,27 +9,22 @@ namespace AdapterCheck.SerialComPort
         /// </summary>
         public ushort CrC16(byte[] TxD_B, int TxD_length)
         {
-            ushort Result = (ushort)0x00;
-            byte Chk_Bfr = (byte)0x00;
-            byte Init_B = (byte)0x00;
-            ushort Tmp_Wrd = (ushort)0x00;
-            byte Itrtn_B = (byte)0x00;
+            ushort Result = 0x00;
+            byte Chk_Bfr = 0x00;
+            ushort Tmp_Wrd = 0x00;
 
             for (int TxD_I = 0; TxD_I < TxD_length; TxD_I++)
             {
                 Tmp_Wrd <<= 1;
-                if (Tmp_Wrd > (ushort)0xFF) Tmp_Wrd -= (ushort)0xFF;
-            
-                Itrtn_B = TxD_B[TxD_I];
+                if (Tmp_Wrd > 0xFF) Tmp_Wrd -= 0xFF;
 
-                Tmp_Wrd += Itrtn_B;
+                Tmp_Wrd += TxD_B[TxD_I];
 
-                if (Tmp_Wrd > (ushort)0xFF) Tmp_Wrd -= (ushort)0xFF;
+                if (Tmp_Wrd > 0xFF) Tmp_Wrd -= 0xFF;
             }
             Chk_Bfr = (byte)Tmp_Wrd;
 
-            Init_B = (byte)0xFF;
-            Result = (ushort)(Init_B - Chk_Bfr);
+            Result = (ushort)(0xFF - Chk_Bfr);
 
             // A checksum equal to STX is replaced so the checksum byte never looks like a frame
             // start on the wire.

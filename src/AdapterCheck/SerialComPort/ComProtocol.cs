@@ -1,7 +1,3 @@
-using System;
-using AdapterCheck.SerialComPort;
-
-
 namespace AdapterCheck.SerialComPort
 {
     /// <summary>
@@ -25,9 +21,7 @@ namespace AdapterCheck.SerialComPort
             byte Function_Status = 0;
             byte TxD_len_CrC = 0; int i = 0;
 
-            byte[] TxD = CDts.TxData;
-
-            TxD[0] = STX;
+            CDts.TxData[0] = STX;
             CDts.TxData[1] = System.Convert.ToByte(CDts.TxD_len);
             CDts.TxData[2] = CDts.TxD_STB;
             CDts.TxData[3] = CDts.ModulType;
@@ -35,7 +29,7 @@ namespace AdapterCheck.SerialComPort
 
             // TxD_NtzD must hold at least length minus 4 entries, or indexing fails.
             for (i = 5; i <= CDts.TxD_len; i++)
-                CDts.TxData[i] = (byte)CDts.TxD_NtzD[i - 5];
+                CDts.TxData[i] = CDts.TxD_NtzD[i - 5];
 
             TxD_len_CrC = CDts.TxData[1];
 
@@ -63,16 +57,14 @@ namespace AdapterCheck.SerialComPort
 
             byte TxD_len_CrC = 0; int i = 0;
 
-            byte[] TxD = CDts.TxData;
-
-            TxD[0] = STX;
+            CDts.TxData[0] = STX;
             CDts.TxData[1] = System.Convert.ToByte(CDts.TxD_len);
             CDts.TxData[2] = CDts.TxD_STB;
             CDts.TxData[3] = 0x03;
             CDts.TxData[4] = 0x00;
 
             for (i = 5; i <= CDts.TxD_len; i++)
-                CDts.TxData[i] = (byte)CDts.TxD_NtzD[i - 5];
+                CDts.TxData[i] = CDts.TxD_NtzD[i - 5];
 
             TxD_len_CrC = CDts.TxData[1];
 
@@ -102,14 +94,12 @@ namespace AdapterCheck.SerialComPort
 
             byte TxD_len_CrC = 0; int i = 0;
 
-            byte[] TxD = CDts.TxData;
-
-            TxD[0] = STX;
+            CDts.TxData[0] = STX;
             CDts.TxData[1] = System.Convert.ToByte(CDts.TxD_len);
             CDts.TxData[2] = CDts.TxD_STB;
 
             for (i = 3; i <= CDts.TxD_len; i++)
-                CDts.TxData[i] = (byte)CDts.TxD_NtzD[i - 3];
+                CDts.TxData[i] = CDts.TxD_NtzD[i - 3];
 
             TxD_len_CrC = CDts.TxData[1];
 

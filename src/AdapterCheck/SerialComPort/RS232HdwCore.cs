@@ -1,7 +1,6 @@
 using System;
 using System.IO.Ports;
 using System.Threading;
-using System.Windows.Forms;
 
 using System.Linq;
 
@@ -231,7 +230,6 @@ namespace AdapterCheck.SerialComPort
         private void DataReceiver(object obj, SerialDataReceivedEventArgs args)
         {
             byte[] TmpXferArray;
-            int Pckt_len = 0;
             byte Calc_CrC = 0;
 
             // Short pause so several bytes of a reply are usually read in one call instead of one
@@ -407,12 +405,10 @@ namespace AdapterCheck.SerialComPort
 
                             byte Rx_CrC = RxData[i];
 
-                            Pckt_len = CmplPckt_len;
-
                             // Checksum covers STX, length and body, which is length minus 1 bytes.
                             // Convert.ToByte throws if CrC16 ever returns more than 255, and the
                             // outer catch then silently drops the byte.
-                            Calc_CrC = Convert.ToByte(Crc_C.CrC16(CmplRxD, Pckt_len - 1));
+                            Calc_CrC = Convert.ToByte(Crc_C.CrC16(CmplRxD, CmplPckt_len - 1));
 
                             if (Rx_CrC != Calc_CrC)
                             {
@@ -451,7 +447,7 @@ namespace AdapterCheck.SerialComPort
         /// </summary>
         public byte Transmit_Data(byte[] TxData, int Laenge)
         {
-            short TxD_Pt = (short)0x0000;
+            short TxD_Pt = 0x0000;
             ushort TxData_len=0;
             byte[] TmpAray = new byte[NumberSource.ew(25)];
             
@@ -465,18 +461,18 @@ namespace AdapterCheck.SerialComPort
                     // legitimately equal STX.
                     TmpAray[0] = TxData[0];
                     TmpAray[1] = TxData[1];
-                    TxD_Pt = (short)2;
+                    TxD_Pt = 2;
                     TxData_len = 0;
    
                     for (int i = 2; i < Laenge; i++)
                     {
                         TmpAray[TxD_Pt]=TxData[i];
-                        TxD_Pt = (short)(TxD_Pt + 1);
+                        TxD_Pt++;
                         if (TxData[i] == STX)
                         {
                             TmpAray[TxD_Pt]=0x00;
-                            TxD_Pt = (short)(TxD_Pt + 1);
-                            TxData_len = (ushort)(TxData_len + 1);
+                            TxD_Pt++;
+                            TxData_len++;
 
                         }
                     }

@@ -448,7 +448,7 @@ namespace AdapterCheck.SerialComPort
         public byte Transmit_Data(byte[] TxData, int Laenge)
         {
             short TxD_Pt = 0x0000;
-            ushort TxData_len=0;
+            ushort StxEsc_Num=0;
             byte[] TmpAray = new byte[NumberSource.ew(25)];
             
             CmplRxDByt_Num = 0;
@@ -462,7 +462,7 @@ namespace AdapterCheck.SerialComPort
                     TmpAray[0] = TxData[0];
                     TmpAray[1] = TxData[1];
                     TxD_Pt = 2;
-                    TxData_len = 0;
+                    StxEsc_Num = 0;
    
                     for (int i = 2; i < Laenge; i++)
                     {
@@ -472,13 +472,13 @@ namespace AdapterCheck.SerialComPort
                         {
                             TmpAray[TxD_Pt]=0x00;
                             TxD_Pt++;
-                            TxData_len++;
+                            StxEsc_Num++;
 
                         }
                     }
                     // The write count is Laenge plus one byte per inserted 0x00. For example, a
                     // 6-byte frame with one STX in its body writes 7 bytes.
-                    ComPrt.Write(TmpAray, 0, Laenge + TxData_len);
+                    ComPrt.Write(TmpAray, 0, Laenge + StxEsc_Num);
                     return 1;
                 }
                 else

@@ -135,7 +135,7 @@ namespace AdapterCheck.SerialComPort
             m_BaudRate = "57600";
             RxCntPt = 0;
             CmplRxDByt_Num = 0;
-            StpRxChar = 0;
+            StpRxChar = (byte)DnglRxD_Step.stp_STX;
             Trg_Pt = 0;
             Pckt_Cmpl_Stt = 0;
             m_StopBits = "one";
@@ -154,7 +154,7 @@ namespace AdapterCheck.SerialComPort
             try
             {
                 RxCntPt = 0;
-                StpRxChar = 0;
+                StpRxChar = (byte)DnglRxD_Step.stp_STX;
                 Trg_Pt = 0;
                 Pckt_Cmpl_Stt = 0;
                 CmplRxDByt_Num = 0;
@@ -185,7 +185,7 @@ namespace AdapterCheck.SerialComPort
         public void ResetComportPara()
         {
             RxCntPt = 0;
-            StpRxChar = 0;
+            StpRxChar = (byte)DnglRxD_Step.stp_STX;
             Trg_Pt = 0;
             Pckt_Cmpl_Stt = 0;
             CmplRxDByt_Num = 0;
@@ -247,7 +247,7 @@ namespace AdapterCheck.SerialComPort
                 // buffer start and any partial frame is dropped.
                 if (TmpXferArray.Length > RxData.Length - RxCntPt)
                 {
-                    StpRxChar = 0;
+                    StpRxChar = (byte)DnglRxD_Step.stp_STX;
                     CmplRxDByt_Num = 0;
                     Curr_RxD = 0x00;
                     RxCntPt = 0;
@@ -272,7 +272,7 @@ namespace AdapterCheck.SerialComPort
                         // following byte that has arrived counts, not one past the fill level.
                         if (i + 1 < RxCntPt && RxData[i + 1] != 0X00)
                         {
-                            StpRxChar = 0;
+                            StpRxChar = (byte)DnglRxD_Step.stp_STX;
                         }
                     }
                     switch (StpRxChar)
@@ -308,7 +308,7 @@ namespace AdapterCheck.SerialComPort
                                 }
                                 else
                                 {
-                                    StpRxChar = 0;
+                                    StpRxChar = (byte)DnglRxD_Step.stp_STX;
                                     CmplRxDByt_Num = 0;
                                     Curr_RxD = 0x00;
                                     RxCntPt = 0;
@@ -317,7 +317,7 @@ namespace AdapterCheck.SerialComPort
                             }
                             else
                             {
-                                StpRxChar = 0;
+                                StpRxChar = (byte)DnglRxD_Step.stp_STX;
                                 CmplRxDByt_Num = 0;
                                 Curr_RxD = 0x00;
                                 RxCntPt = 0;
@@ -339,7 +339,7 @@ namespace AdapterCheck.SerialComPort
                                 }
                                 else
                                 {
-                                    StpRxChar = 0;
+                                    StpRxChar = (byte)DnglRxD_Step.stp_STX;
                                     CmplRxDByt_Num = 0;
                                     Curr_RxD = 0x00;
                                     RxCntPt = 0;
@@ -381,7 +381,7 @@ namespace AdapterCheck.SerialComPort
                                 }
                                 else
                                 {
-                                    StpRxChar = 0;
+                                    StpRxChar = (byte)DnglRxD_Step.stp_STX;
                                     CmplRxDByt_Num = 0;
                                     Curr_RxD = 0x00;
                                     RxCntPt = 0;
@@ -413,7 +413,7 @@ namespace AdapterCheck.SerialComPort
                             if (Rx_CrC != Calc_CrC)
                             {
                                 Com_State = 2;
-                                StpRxChar = 0;
+                                StpRxChar = (byte)DnglRxD_Step.stp_STX;
                                 CmplRxDByt_Num = 0;
                                 Curr_RxD = 0x00;
                                 RxCntPt = 0;
@@ -428,7 +428,7 @@ namespace AdapterCheck.SerialComPort
                             Array.Copy(CmplRxD, ComRxDS.RxData, CmplPckt_len + 2);
 
                             Com_State = 1;
-                            StpRxChar = 0;
+                            StpRxChar = (byte)DnglRxD_Step.stp_STX;
                             CmplRxDByt_Num = 0;
                             Curr_RxD = 0x00;
                             RxCntPt = 0;

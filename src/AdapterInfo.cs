@@ -1,5 +1,3 @@
-using System;
-
 /// <summary>
 /// Plain record of one adapter's identity, buffers and link state. Setters store references and
 /// values unchanged, with no validation.

@@ -1,5 +1,4 @@
 using AdapterCheck.HdwCore;
-using AdapterCheck.Properties;
 using AdapterCheck.SerialComPort;
 using Microsoft.Win32;
 using System;
